@@ -35,7 +35,6 @@ namespace JALNEVEX
             _carregado = true;
             CarregarBotao();
             SelectedButtonDisplay.Text = LanguageManager.T("BOTÃO 1");
-            SelectedDeviceTypeDisplay.Text = LanguageManager.T("Luz");
     
             Loaded += ButtonConfigWindow_Loaded;
         }
@@ -46,6 +45,8 @@ namespace JALNEVEX
 
         private async void ButtonConfigWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= ButtonConfigWindow_Loaded;
+            LanguageManager.Apply(this);
         }
 
         /// <summary>
