@@ -108,8 +108,7 @@ namespace JALNEVEX
             if (!_carregado)
                 return;
 
-            // Botoes may hold fewer than the nine fixed combo entries; slots beyond it keep
-            // whatever the fields last showed.
+            // MainWindow always passes nine slots, one for each combo entry.
             if (selected < 0 || selected >= Botoes.Count)
                 return;
    

@@ -47,9 +47,9 @@ public partial class MainWindow : Window
             Path.GetDirectoryName(ConfigPath)!);
 
         // A missing file leaves the list empty and a parse failure replaces it with an empty one;
-        // both cases fall through to the nine defaults, which are saved at once.
+        // an empty or short list is filled up to nine with the defaults, which are saved at once.
         CarregarConfiguracao();
-        if (Botoes.Count == 0)
+        if (Botoes.Count < 9)
         {
             CriarConfiguracaoPadrao();
             GuardarConfiguracao();
@@ -186,8 +186,8 @@ public partial class MainWindow : Window
                 Botoes = JsonSerializer.Deserialize<List<SmartButtonConfig>>(json)
                          ?? new List<SmartButtonConfig>();
 
-                // Extra entries beyond nine are dropped; fewer than nine but more than zero are
-                // kept, and the fixed indexing then expects all nine.
+                // Extra entries beyond nine are dropped; fewer than nine are kept, and the
+                // constructor fills the missing slots with defaults.
                 if (Botoes.Count > 9)
                 {
                     Botoes = Botoes.GetRange(0, 9);
@@ -201,16 +201,12 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Adds entries only to an empty list, so callers clear the list first, as Reset does.
+    /// Fills the slots after the existing entries up to nine, so Reset clears the list first to
+    /// get nine defaults.
     /// </summary>
     private void CriarConfiguracaoPadrao()
     {
-        if (Botoes.Count > 0)
-        {
-            return;
-        }
-
-        for (int i = 1; i <= 9; i++)
+        for (int i = Botoes.Count + 1; i <= 9; i++)
         {
             Botoes.Add(new SmartButtonConfig
             {
@@ -419,6 +415,7 @@ public partial class MainWindow : Window
             AtualizarNomesBotoes();
             AplicarIdiomaInterface();
             AtualizarIconesBotoes();
+            AtualizarEstadosBotoes();
 
             GuardarConfiguracao();
         }
