@@ -5,12 +5,16 @@ namespace JALNEVEX
     public partial class ThemeWindow : Window
     {
         /// <summary>
+        /// Takes the main window's dark background so the DynamicResource resolves.
         /// LanguageManager.Apply runs on Loaded, once, and the handler detaches itself so a reload
         /// does not reapply it.
         /// </summary>
         public ThemeWindow()
         {
             InitializeComponent();
+            var main = Application.Current.MainWindow;
+            if (main != null && main.Resources.Contains("ThemeDarkBackground"))
+                Resources["ThemeDarkBackground"] = main.Resources["ThemeDarkBackground"];
             Loaded += ThemeWindow_Loaded;
         }
 
