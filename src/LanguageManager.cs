@@ -37,8 +37,8 @@ namespace JALNEVEX
 
         /// <summary>
         /// Keys are the Portuguese texts as written in the UI and in code, compared without regard
-        /// to case. Some keys keep trailing "\n" or "\n\n", so a key has to match the caller's
-        /// string exactly, apart from surrounding whitespace and case.
+        /// to case. Some keys keep trailing "\n" or "\n\n"; T matches those as given, and the
+        /// others also apart from surrounding whitespace.
         /// </summary>
         private static readonly Dictionary<string, (string pt, string en)> Texts =
             new(StringComparer.OrdinalIgnoreCase)
@@ -225,13 +225,12 @@ namespace JALNEVEX
         public static string T(string text)
         {
             // The text is returned unchanged when Portuguese is active, when it is blank, and when
-            // it has no entry. The trimmed copy is used only for the lookup, so an untranslated
-            // string keeps its original padding.
+            // it has no entry. The text is looked up as given, so keys ending in newlines match,
+            // then trimmed; an untranslated string keeps its original padding.
             if (!IsEnglish || string.IsNullOrWhiteSpace(text))
                 return text;
 
-            var key = text.Trim();
-            if (Texts.TryGetValue(key, out var values))
+            if (Texts.TryGetValue(text, out var values) || Texts.TryGetValue(text.Trim(), out values))
                 return values.en;
 
             return text;

@@ -153,7 +153,10 @@ public partial class MainWindow : Window
         }
     }
 
-    private void GuardarConfiguracao()
+    /// <summary>
+    /// Returns false when the file could not be written.
+    /// </summary>
+    private bool GuardarConfiguracao()
     {
         try
         {
@@ -167,11 +170,12 @@ public partial class MainWindow : Window
                     WriteIndented = true
                 });
 
-            // A write failure is swallowed, so the caller cannot tell whether anything was saved.
             File.WriteAllText(ConfigPath, json);
+            return true;
         }
         catch
         {
+            return false;
         }
     }
 
@@ -383,7 +387,16 @@ public partial class MainWindow : Window
     object sender,
     RoutedEventArgs e)
     {
-        GuardarConfiguracao();
+        if (!GuardarConfiguracao())
+        {
+            var aviso = new TuyaMessageWindow(LanguageManager.T("Não foi possível guardar a configuração.", "The configuration could not be saved."))
+            {
+                Owner = this,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner
+            };
+            aviso.ShowDialog();
+            return;
+        }
 
         var popupGuardado = new SaveConfirmationWindow
         {
