@@ -1,14 +1,3 @@
-using JALNEVEX;
-using System.IO.Compression;
-using System.Net.Http;
-using System.Numerics;
-using System.Security.Cryptography;
-using System.Security.Principal;
-using System.Text.Json;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
-using System.Windows.Threading;
 namespace JALNEVEX
 {
     /// <summary>
