@@ -1,4 +1,4 @@
-using System; using System.Globalization; using System.IO; using System.Net.Http; using System.Text; using System.Text.Json; using System.Text.Json.Nodes; using System.Threading; using System.Threading.Tasks; using System.Windows; using System.Windows.Controls; using System.Windows.Media.Imaging; using System.Windows.Media; using System.Collections.Generic;
+using System; using System.Threading.Tasks; using System.Windows; using System.Windows.Controls; using System.Windows.Media.Imaging; using System.Collections.Generic;
 
 namespace JALNEVEX
 {

@@ -1,14 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
-using System.Text.Json.Nodes;
-using System.Net.Http;
-using System.Security.Cryptography;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
-using System.IO.Compression;
-using System.Linq;
 
 namespace JALNEVEX
 {
@@ -30,7 +23,7 @@ namespace JALNEVEX
             // Normalises CRLF and lone CR to LF before splitting so every line ending is filtered
             // the same way.
             string[] sourceLines = filtered.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
-            var keptLines = new System.Collections.Generic.List<string>();
+            var keptLines = new List<string>();
 
             foreach (string rawLine in sourceLines)
             {
