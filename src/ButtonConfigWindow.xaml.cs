@@ -43,7 +43,7 @@ namespace JALNEVEX
         // LOAD
         // =========================================================
 
-        private async void ButtonConfigWindow_Loaded(object sender, RoutedEventArgs e)
+        private void ButtonConfigWindow_Loaded(object sender, RoutedEventArgs e)
         {
             Loaded -= ButtonConfigWindow_Loaded;
             LanguageManager.Apply(this);

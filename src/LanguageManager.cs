@@ -119,7 +119,7 @@ namespace JALNEVEX
                 ["Não foi possível concluir o login/listar dispositivos: "] = ("Não foi possível concluir o login/listar dispositivos: ", "Could not complete login/list devices: ")
             };
 
-        public static void Initialize(string[] args = null)
+        public static void Initialize(string[]? args = null)
         {
             string? saved = null;
 
